@@ -1,0 +1,34 @@
+using System;
+using System.Diagnostics;
+
+namespace Licenses.OfflineClient.Uninstall
+{
+    internal class Program
+    {
+        private static void Main(string[] args)
+        {
+            foreach (var arg in args)
+            {
+                string[] s;
+                s = arg.Split('=');
+                // Only the text before the first '=' is compared, case-insensitively; any later
+                // '=' splits further, so s[1] holds only the text up to the second '='.
+                if (s[0].ToLower() == "/u")
+                {
+                    string uinstallFolder = s[1];
+                    string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
+
+                    var p = new Process();
+                    // msiexec is taken from the system folder rather than searched for on the
+                    // PATH.
+                    p.StartInfo.FileName = systemFolder + @"\msiexec.exe";
+                    p.StartInfo.Arguments = " /i " + uinstallFolder;
+                    p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    // The process is not awaited, so Main can return while msiexec is still
+                    // running.
+                    p.Start();
+                }
+            }
+        }
+    }
+}
