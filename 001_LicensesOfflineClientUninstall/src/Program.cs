@@ -10,9 +10,9 @@ namespace Licenses.OfflineClient.Uninstall
             foreach (var arg in args)
             {
                 string[] s;
-                s = arg.Split('=');
-                // Only the text before the first '=' is compared, case-insensitively; any later
-                // '=' splits further, so s[1] holds only the text up to the second '='.
+                s = arg.Split(new[] { '=' }, 2);
+                // Only the text before the first '=' is compared, case-insensitively; s[1] holds
+                // all the text after it, later '=' included.
                 if (s[0].ToLower() == "/u")
                 {
                     string uinstallFolder = s[1];
