@@ -12,8 +12,8 @@ namespace Licenses.OfflineClient.Uninstall
                 string[] s;
                 s = arg.Split(new[] { '=' }, 2);
                 // Only the text before the first '=' is compared, case-insensitively; s[1] holds
-                // all the text after it, later '=' included.
-                if (s[0].ToLower() == "/u")
+                // all the text after it, later '=' included. A /u with no '=' is ignored.
+                if (s[0].ToLower() == "/u" && s.Length == 2)
                 {
                     string uinstallFolder = s[1];
                     string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
@@ -22,7 +22,9 @@ namespace Licenses.OfflineClient.Uninstall
                     // msiexec is taken from the system folder rather than searched for on the
                     // PATH.
                     p.StartInfo.FileName = systemFolder + @"\msiexec.exe";
-                    p.StartInfo.Arguments = " /i " + uinstallFolder;
+                    // An argument list, so a package path with spaces reaches msiexec whole.
+                    p.StartInfo.ArgumentList.Add("/i");
+                    p.StartInfo.ArgumentList.Add(uinstallFolder);
                     p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     // The process is not awaited, so Main can return while msiexec is still
                     // running.
