@@ -51,7 +51,7 @@ namespace Licenses.WebService.Serializer
         {
           writer.Write(collection.Count);
           // Each element must implement IWSSerializer, or the foreach cast throws. That exception
-          // is caught below and the method returns null.
+          // is caught below and a "Serialize error!" exception is thrown.
           foreach (IWSSerializer item in collection)
           {
             writer.Write(serialize(item));
@@ -62,7 +62,7 @@ namespace Licenses.WebService.Serializer
       }
       catch
       {
-        new Exception("Serialize error!");
+        throw new Exception("Serialize error!");
       }
       finally
       {
@@ -108,7 +108,7 @@ namespace Licenses.WebService.Serializer
       }
       catch
       {
-        new Exception("Serialize error!");
+        throw new Exception("Serialize error!");
       }
       finally
       {
@@ -321,7 +321,7 @@ namespace Licenses.WebService.Serializer
           }
           catch
           {
-            new Exception("Serialize error!");
+            throw new Exception("Serialize error!");
           }
         }
       }
@@ -377,8 +377,8 @@ namespace Licenses.WebService.Serializer
                   value = br.ReadInt64();
                   break;
                 case WSSerializerType.DATETIME:
-                  // Throws if the ticks fall outside the DateTime range. The catch then makes the
-                  // method return false.
+                  // Throws if the ticks fall outside the DateTime range. The catch then throws a
+                  // "Serialize error!" exception.
                   value = new DateTime(br.ReadInt64());
                   break;
                 default:
@@ -392,7 +392,7 @@ namespace Licenses.WebService.Serializer
           }
           catch
           {
-            new Exception("Serialize error!");
+            throw new Exception("Serialize error!");
           }
         }
       }
