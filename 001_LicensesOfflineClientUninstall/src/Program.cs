@@ -9,13 +9,13 @@ namespace Licenses.OfflineClient.Uninstall
         {
             foreach (var arg in args)
             {
-                string[] s;
-                s = arg.Split(new[] { '=' }, 2);
-                // Only the text before the first '=' is compared, case-insensitively; s[1] holds
-                // all the text after it, later '=' included. A /u with no '=' is ignored.
-                if (s[0].ToLower() == "/u" && s.Length == 2)
+                string[] parts = arg.Split(new[] { '=' }, 2);
+                // Only the text before the first '=' is compared, case-insensitively;
+                // parts[1] holds all the text after it, later '=' included. A /u with no '=' is
+                // ignored.
+                if (parts[0].ToLower() == "/u" && parts.Length == 2)
                 {
-                    string uinstallFolder = s[1];
+                    string package = parts[1];
                     string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
                     var p = new Process();
@@ -24,7 +24,7 @@ namespace Licenses.OfflineClient.Uninstall
                     p.StartInfo.FileName = systemFolder + @"\msiexec.exe";
                     // An argument list, so a package path with spaces reaches msiexec whole.
                     p.StartInfo.ArgumentList.Add("/i");
-                    p.StartInfo.ArgumentList.Add(uinstallFolder);
+                    p.StartInfo.ArgumentList.Add(package);
                     p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     // The process is not awaited, so Main can return while msiexec is still
                     // running.
