@@ -88,16 +88,16 @@ namespace Licenses.WebService.Serializer
         // Property order from reflection does not matter on the wire, because fields are matched
         // by Position when read back.
         PropertyInfo[] members = wsSerializerClass.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
-        foreach (PropertyInfo item in members)
+        foreach (PropertyInfo property in members)
         {
-          object[] atts = item.GetCustomAttributes(true);
+          object[] atts = property.GetCustomAttributes(true);
           foreach (object att in atts)
           {
             if (att is WSSerializerAttribute)
             {
               // A property with several WSSerializerAttribute instances is written once per
               // attribute.
-              writeField(ref bw, att as WSSerializerAttribute, item.GetValue(wsSerializerClass, null));
+              writeField(ref bw, att as WSSerializerAttribute, property.GetValue(wsSerializerClass, null));
             }
           }
         }
@@ -158,7 +158,7 @@ namespace Licenses.WebService.Serializer
           if (value != null)
             bw.Write((Int32)value);
           else
-            bw.Write((Int32)0);
+            bw.Write(0);
           break;
         case WSSerializerType.INT64:
           if (value != null)
@@ -169,12 +169,9 @@ namespace Licenses.WebService.Serializer
         case WSSerializerType.DATETIME:
           if (value != null)
           {
-            // The null branch of this ternary never runs, because the enclosing if already
-            // excludes null.
-            DateTime dt = value == null ? DateTime.MinValue : (DateTime)value;
             // Dates travel as Ticks only, so the DateTimeKind is not written. The reader rebuilds
             // the value with new DateTime(ticks), which gives Unspecified.
-            bw.Write(((DateTime)dt).Ticks);
+            bw.Write(((DateTime)value).Ticks);
           }
           else
             bw.Write(DateTime.MinValue.Ticks);
@@ -241,9 +238,9 @@ namespace Licenses.WebService.Serializer
       byte[] bytes = readDataBlock(br);
 
       PropertyInfo[] members = wsSerializerClass.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
-      foreach (PropertyInfo item in members)
+      foreach (PropertyInfo property in members)
       {
-        object[] atts = item.GetCustomAttributes(true);
+        object[] atts = property.GetCustomAttributes(true);
         foreach (object att in atts)
         {
           if (att is WSSerializerAttribute)
@@ -255,7 +252,7 @@ namespace Licenses.WebService.Serializer
             // match the tagged type exactly. An INT32 tag on a long property makes SetValue throw.
             if (readField(bytes, a.Position, out value))
             {
-              item.SetValue(wsSerializerClass, value, null);
+              property.SetValue(wsSerializerClass, value, null);
             }
           }
         }
@@ -278,16 +275,16 @@ namespace Licenses.WebService.Serializer
           {
             while (true)
             {
-              byte b1 = br.ReadByte();
-              bw.Write(b1);
+              byte fieldPosition = br.ReadByte();
+              bw.Write(fieldPosition);
 
-              if (b1 == EOL)
+              if (fieldPosition == EOL)
                 break;
 
-              WSSerializerType kindobjeto = (WSSerializerType)br.ReadByte();
-              bw.Write((byte)kindobjeto);
+              WSSerializerType fieldType = (WSSerializerType)br.ReadByte();
+              bw.Write((byte)fieldType);
 
-              switch (kindobjeto)
+              switch (fieldType)
               {
                 case WSSerializerType.STRING:
                   bw.Write(br.ReadString());
@@ -345,18 +342,18 @@ namespace Licenses.WebService.Serializer
         {
           try
           {
-            byte b1;
+            byte fieldPosition;
             do
             {
-              b1 = br.ReadByte();
+              fieldPosition = br.ReadByte();
 
-              // The do-while tests b1 only after reading a value, so a field whose position equals
-              // EOL is never matched here.
-              if (b1 == EOL)   return false;
+              // The do-while tests fieldPosition only after reading a value, so a field whose
+              // position equals EOL is never matched here.
+              if (fieldPosition == EOL)   return false;
 
-              WSSerializerType kindobjeto = (WSSerializerType)br.ReadByte();
+              WSSerializerType fieldType = (WSSerializerType)br.ReadByte();
 
-              switch (kindobjeto)
+              switch (fieldType)
               {
                 case WSSerializerType.STRING:
                   value = br.ReadString();
@@ -386,7 +383,7 @@ namespace Licenses.WebService.Serializer
               }
 
 
-            } while (b1 != position);
+            } while (fieldPosition != position);
 
             success = true;
           }
