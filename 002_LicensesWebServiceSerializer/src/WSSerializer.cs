@@ -261,8 +261,8 @@ namespace Licenses.WebService.Serializer
 
     /// <summary>
     /// Copies one object's bytes, up to and including EOL, so each field lookup can rescan them
-    /// from the start. It advances br past exactly one object. On a read failure it returns an
-    /// empty array.
+    /// from the start. It advances br past exactly one object. On a read failure it throws a
+    /// "Serialize error!" exception.
     /// </summary>
     private static byte[] readDataBlock(BinaryReader br)
     {
